@@ -475,7 +475,7 @@ namespace DaliCtrlDevices
             if ((this.fdi != null) && ( p_w == -1 ))
             {
                 if(this.fdi.CalcErr) { p_w = 3; p_Q = Strings.p_QCE; }
-                if (this.fdi.p1 < 51) { p_w = 0; p_Q = Strings.p_Q0; }
+                else if (this.fdi.p1 < 51) { p_w = 0; p_Q = Strings.p_Q0; }
                 else if (this.fdi.p1 < 76) { p_w = 1; p_Q = Strings.p_Q1; }
                 else if (this.fdi.p1 < 100) { p_w = 2; p_Q = Strings.p_Q2; }
                 else { p_w = 3; p_Q = Strings.p_Q3 + $" ({fdi.p1}%)"; }

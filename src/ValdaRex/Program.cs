@@ -262,4 +262,21 @@ namespace ValdaRex
             this.PerformLayout();
         }
     }
+
+    static class Program
+    {
+        /// <summary>
+        /// The adapters are those of the DALI bus stand-in (stubs/DaliBusStandIn.cs); the main
+        /// window is App.f1.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            DaliUSB.Enumerator = new DaliBusStandIn.SimBus();
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            App.f1 = new Form1();
+            Application.Run(App.f1);
+        }
+    }
 }

@@ -1,5 +1,5 @@
 using Dali;
-using Dali.Const;
+using static Dali.Const;
 using DaliCtrlDevices;
 using Helper;
 using System;
@@ -419,8 +419,9 @@ namespace ValdaRex
 						string addr = "?";
 						string cmdstr = "?";							
 						// A bad frame is filed as an answer to the previous frame only if it came
-						// before AnswerStartMax. Otherwise it is filed under "BUS".
-						if (r.previous != null && r.Time < FrameTimingUs.AnswerStartMax)
+						// before AnswerStartMax. r.Time is in 0.1 ms, AnswerStartMax in us.
+						// Otherwise it is filed under "BUS".
+						if (r.previous != null && r.Time * 100 < FrameTimingUs.AnswerStartMax)
 						{
 							addr = r.previous.p_Addr;
 							cmdstr = "Ответ~ на " + r.previous.p_CmdShort + " (" + r.previous.p_FrameHEX + "): BAD FRAME";

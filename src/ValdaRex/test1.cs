@@ -39,6 +39,7 @@ namespace ValdaRex
 
         public static void Run(int newMode)
         {
+            mode = newMode;
             ph1 = 0;
             if (DU == null) return;
             // With fewer than two adapters the test is forced off.
