@@ -176,14 +176,15 @@ namespace DaliBusStandIn
         {
             var q = input;
             var token = session.Token;
-            Task.Run(() =>
+            // A thread of its own: a read may wait long, and must not hold up the thread pool.
+            Task.Factory.StartNew(() =>
             {
                 byte[] data = null;
                 try { data = q.Take(token); } catch (OperationCanceledException) { }
                 var status = data != null ? HidDeviceData.ReadStatus.Success
                     : IsConnected ? HidDeviceData.ReadStatus.NoDataRead : HidDeviceData.ReadStatus.NotConnected;
                 callback(new HidReport(0, data ?? new byte[0], status));
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         public bool Write(byte[] data)
