@@ -362,9 +362,9 @@ namespace ValdaRex
             // 
             // label_bgwork
             // 
-            this.label_bgwork.Location = new Point(800, 46);
+            this.label_bgwork.Location = new Point(800, 40);
             this.label_bgwork.Name = "label_bgwork";
-            this.label_bgwork.Size = new Size(190, 20);
+            this.label_bgwork.Size = new Size(195, 32);
             // 
             // progressBar1
             // 

@@ -94,8 +94,8 @@ namespace ValdaRex
         public static void OpenFdiForm(PictureBox picture)
         {
             if (picture.Image == null) return;
-            var form = new Form { Text = "Фрейм", ClientSize = new Size(picture.Width * 2, picture.Height * 3), StartPosition = FormStartPosition.CenterScreen };
-            var big = new PictureBox { Dock = DockStyle.Fill, Image = (Image)picture.Image.Clone(), SizeMode = PictureBoxSizeMode.StretchImage };
+            var form = new Form { Text = "Фрейм", ClientSize = new Size(picture.Width, picture.Height * 3), WindowState = FormWindowState.Maximized };
+            var big = new PictureBox { Dock = DockStyle.Fill, Image = (Image)picture.Image.Clone(), SizeMode = PictureBoxSizeMode.Zoom, BackColor = Color.FromArgb(16, 16, 16) };
             form.Controls.Add(big);
             form.Show();
         }

@@ -54,12 +54,12 @@ namespace ValdaRex.FILE
                 int data = IndexOf(bytes, Encoding.UTF8.GetBytes(DataLine));
                 if (bytes.Length < signature.Length || !signature.SequenceEqual(bytes.Take(signature.Length)) || data < 0)
                 {
-                    return Fail(bgw, "Файл не является сохранённым журналом: " + file);
+                    return Fail(bgw, "файл не является сохранённым журналом", file);
                 }
                 data += DataLine.Length;
                 if ((bytes.Length - data) % RecordSize != 0)
                 {
-                    return Fail(bgw, "Файл повреждён: " + file);
+                    return Fail(bgw, "файл повреждён", file);
                 }
                 bgw.progressMax = (bytes.Length - data) / RecordSize;
                 bgw.progressVal = 0;
@@ -73,7 +73,7 @@ namespace ValdaRex.FILE
                     var record = new byte[RecordSize];
                     Array.Copy(bytes, pos, record, 0, RecordSize);
                     var r = DaliEvent.FromSerialized(record);
-                    if (r == null) return Fail(bgw, "Файл повреждён: " + file);
+                    if (r == null) return Fail(bgw, "файл повреждён", file);
                     list.Add(r);
                     bgw.progressVal++;
                 }
@@ -87,9 +87,9 @@ namespace ValdaRex.FILE
             return false;
         }
 
-        static bool Fail(BgWork bgw, string message)
+        static bool Fail(BgWork bgw, string message, string file)
         {
-            log?.log("MonFile.load", message, 1);
+            log?.log("MonFile.load", message + ": " + file, 1);
             bgw.message = "Ошибка: " + message;
             return false;
         }
