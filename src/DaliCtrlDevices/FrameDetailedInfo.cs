@@ -9,14 +9,14 @@ namespace DaliCtrlDevices
     /// </summary>
     public class FrameDetailedInfo
     {
-        public int frameID = -1;
+        public int frameID;
         public DaliEvent r;
         /// <summary>Nothing was measured, so p1 means nothing.</summary>
-        public bool CalcErr = true;
+        public bool CalcErr;
         /// <summary>The worst deviation from a nominal length, in percent of that side's tolerance.</summary>
         public int p1 = 0;
         /// <summary>Measured lengths of the successive levels, in microseconds.</summary>
-        public int[] lengths = new int[0];
+        public int[] lengths;
 
         public FrameDetailedInfo(byte[] report)
         {
