@@ -79,7 +79,7 @@ namespace AM
                     }
                     // The last column takes what is left, less 22 pixels, and a single column
                     // keeps its given width.
-                    if (vis_log.Columns.Count>1) vis_log.Columns[vis_log.Columns.Count - 1].Width = vis_log.Width - width_total - 22;
+                    if (vis_log.Columns.Count>1) vis_log.Columns[vis_log.Columns.Count - 1].Width = vis_log.Width - (width_total - columns.Last().Value) - 22;
                 }
 
 
@@ -101,7 +101,7 @@ namespace AM
         }
         public void proc2()
         {
-            while (true)
+            while (!token.IsCancellationRequested)
             {
                 if (AutoUpdate)
                 {
@@ -186,8 +186,9 @@ namespace AM
                 item.Tag = null;
             }
 
-            // Items are cleared through Invoke, as the list belongs to the UI thread.
-            vis_log?.Invoke(new Action(() => vis_log.Items.Clear()));
+            // Items are cleared through Invoke, as the list belongs to the UI thread; a list with no
+            // window yet has no UI thread to invoke on and is cleared directly.
+            if (vis_log.InvokeRequired) vis_log.Invoke(new Action(() => vis_log.Items.Clear())); else vis_log.Items.Clear();
             rcnt = 0;
             if (label_count != null)
             {
@@ -373,9 +374,9 @@ namespace AM
 
             }
             catch { }
-            // EndUpdate is outside the try so it follows every BeginUpdate, even when an error
-            // occurs in between.
-            vis_log?.Invoke(new Action(() => vis_log.EndUpdate()));
+            // EndUpdate is outside the first try so it follows every BeginUpdate, even when an
+            // error occurs in between; a list with no window yet leaves the rows queued.
+            try { vis_log?.Invoke(new Action(() => vis_log.EndUpdate())); } catch { }
 
         }
 

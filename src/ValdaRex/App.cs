@@ -163,7 +163,7 @@ namespace ValdaRex
 
         public static void proc2()
         {
-            while (true)
+            while (!token.IsCancellationRequested)
             {
                 int delaytimeout = 50;
                 try
@@ -206,8 +206,7 @@ namespace ValdaRex
                     LOG.log("proc2",e);
                 }
                 // Sleeps 50 ms when no adapter reported new events, 5 ms after one did, so bursts
-                // are drained quickly. Cancelling the token wakes the wait early, but the loop has
-                // no exit, so the task keeps polling after cancellation.
+                // are drained quickly. Cancelling the token wakes the wait early and ends the loop.
                 token.WaitHandle.WaitOne(delaytimeout);
             }
 

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using DaliCtrlDevices;
 using Xunit;
@@ -106,6 +108,25 @@ namespace ValdaRex.Tests
             Assert.Equal(live, Rows(App.f1.listView2).Select(i => (i.Tag as DaliEvent)?.p_FullString).Where(s => s != null));
             App.LogToStat();
             Assert.Equal(2, App.stat1.dat["A0"].Instances["Ответ на QUERY_STATUS (0190): 0x04"].Count);
+        }
+
+        [Fact]
+        public void Log_StopsOnCancel_ShowsRowsQueuedBeforeItsWindow_AndClearsWithoutAList()
+        {
+            var stopped = new AM.Log { token = new CancellationToken(true) };
+            Assert.True(Task.Run(stopped.proc2).Wait(5000));
+
+            var list = OnUi(() => new AM_WFCTRL.ListViewNF());
+            var log = OnUi(() => new AM.Log(list));
+            log.log("src", "before the window");
+            Thread.Sleep(300);
+            OnUi(() => list.Handle);
+            WaitFor(() => OnUi(() => list.Items.Count) == 1);
+
+            var listless = new AM.Log();
+            listless.log("src", "kept");
+            listless.log_clear();
+            Assert.Empty(listless.logs);
         }
 
         [Fact]
