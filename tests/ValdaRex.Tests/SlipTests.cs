@@ -69,6 +69,8 @@ namespace ValdaRex.Tests
         {
             Device(q => new SLIP.Packet(1, 2, new byte[0]).Encoded());
             Assert.Equal(SLIP.CmdResult.device_unknown_command, slip.SendCommand(7));
+            Device(q => new SLIP.Packet(1, 0, null).Encoded());
+            Assert.NotEqual(SLIP.CmdResult.Success, slip.SendCommand(7));
         }
 
         [Fact]
@@ -89,6 +91,12 @@ namespace ValdaRex.Tests
             Device(q => null);
             Assert.Equal(SLIP.CmdResult.Timeout, slip.SendCommand(3, 5, new byte[] { 1 }));
             Assert.InRange(slip.GetLastSpent(), slip.Timeout, slip.Timeout + TimeSpan.FromSeconds(1));
+            var late = new SLIP.Packet(0, 5, new byte[] { 1 }).Encoded().ToArray();
+            device.Write(late, 0, late.Length);
+            Thread.Sleep(200);
+            Device(q => new SLIP.Packet(0, 5, new byte[] { 2 }).Encoded());
+            Assert.Equal(SLIP.CmdResult.Success, slip.SendCommand(3, 5, new byte[] { 2 }));
+            Assert.Equal(new byte[] { 2 }, slip.lastRecievedPacket.TAGS[0].DATA);
         }
 
         [Fact]
@@ -110,6 +118,13 @@ namespace ValdaRex.Tests
             var decoded = new SLIP.Packet(encoded);
             var parsed = new SLIP.Packet.Parser().Parse(new byte[] { 1, 2 }.Concat(encoded).Concat(encoded).ToArray(), 0, CancellationToken.None);
             Assert.Equal(2, parsed.Count);
+            for (int cut = 1; cut < encoded.Count; cut++)
+            {
+                var parser = new SLIP.Packet.Parser();
+                Assert.Empty(parser.Parse(encoded.Take(cut).ToArray(), 0, CancellationToken.None));
+                parsed.AddRange(parser.Parse(encoded.Skip(cut).ToArray(), 0, CancellationToken.None));
+            }
+            Assert.Equal(2 + encoded.Count - 1, parsed.Count);
             foreach (var p in parsed.Append(decoded))
             {
                 Assert.Equal(SLIP.Packet.packettype.Recieved, p.Type);

@@ -64,15 +64,17 @@ namespace ValdaRex.FILE
                     UART_RX();
                     Packet r = new Packet(UART_GetRXBytes());
 
-                    // Any decoded reply clears the receive buffer, so bytes that arrive late from
-                    // this exchange cannot mix into the next one.
+                    // Any decoded reply clears the receive buffer, and UART_TX drops what is left
+                    // in the port, so bytes that arrive late from this exchange cannot mix into
+                    // the next one.
                     if (r.Type == Packet.packettype.Recieved)
                     {                        
                         lastRecievedPacket = r;
                         UART_FLUSH();
                         // Status 1 means the device reports an error, and the first tag's ID gives
-                        // the cause. An error with no tag, or with any other tag, only maps to
-                        // device_writeerror for command 2; otherwise the checks continue below.
+                        // the cause. An error with no tag, or with any other tag, maps to
+                        // device_writeerror for command 2; otherwise the checks continue below
+                        // and it is never a success.
                         if (r.CMDSTAT == 1)// in case of error
                         {
                             if (r.TAGS.Count > 0)
@@ -92,6 +94,7 @@ namespace ValdaRex.FILE
                         }
                         if (reqcmd == 3 & r.TAGS.Count == 0) return CmdResult.UnexpectedResponce3;
                         lastRecievedPacket = r;
+                        if (r.CMDSTAT == 1) return CmdResult.UnexpectedResponce;
                         return CmdResult.Success;
                     }
                     if (r.Type == Packet.packettype.Bad)
@@ -178,6 +181,7 @@ namespace ValdaRex.FILE
                 // The port is opened on first use, which relies on its settings being configured
                 // before then.
                 if (!com_SerialPort.IsOpen) com_SerialPort.Open();
+                com_SerialPort.DiscardInBuffer();
                 com_SerialPort.Write(b.ToArray(), 0, b.Count());
                 return true;
             }
@@ -450,6 +454,7 @@ namespace ValdaRex.FILE
             {
                 private int pos = 0;
                 private List<byte> bytes = new List<byte>();
+                private bool esc = false;
                 /// <summary>
                 /// Splits raw into frames, starting at startpos, and unescapes on the fly. Bytes
                 /// before an END are skipped. A frame with no closing END stays in the bytes field
@@ -461,15 +466,19 @@ namespace ValdaRex.FILE
                     pos = startpos;
                     while (pos < raw.Count() && !cancel.IsCancellationRequested)
                     {
-                        byte b = raw[pos++];
+                        // A frame left open by the previous call goes on with this call's bytes.
+                        byte b = bytes.Count > 0 ? CharEND : raw[pos++];
                         if (b == CharEND)//start
                         {
-                            bytes.Add(b);
+                            if (bytes.Count == 0) bytes.Add(b);
 
                             while (pos < raw.Count() && !cancel.IsCancellationRequested)
                             {
-                                // An escape pair is only recognised when both of its bytes are in
-                                // raw; a pair split across two calls is stored unconverted.
+                                // An escape pair is recognised when both of its bytes are in raw,
+                                // or when its first byte ended the previous call (esc).
+                                bool pair = esc && (raw[pos] == CharENDReplace[1] || raw[pos] == CharESCReplace[1]);
+                                esc = false;
+                                if (pair) { bytes[bytes.Count - 1] = raw[pos++] == CharENDReplace[1] ? CharEND : CharESC; continue; }
                                 if (pos < raw.Count() - 1)
                                 {
                                     if (raw[pos] == CharENDReplace[0] && raw[pos + 1] == CharENDReplace[1])
@@ -487,6 +496,7 @@ namespace ValdaRex.FILE
                                 }
                                 b = raw[pos++];
                                 bytes.Add(b);
+                                esc = b == CharESC && pos == raw.Count();
                                 // The closing END is kept, so each frame passed to
                                 // Packet(List<byte>, int) starts and ends with END.
                                 if (b == CharEND)
