@@ -136,7 +136,7 @@ namespace ValdaRex
         public static void ClearLog()
         {
             mainDaliLog.Clear();
-            DE.Clear();
+            lock (DE) DE.Clear();
             reset_counters();
             needGC = true;
         }
@@ -284,8 +284,8 @@ namespace ValdaRex
                 //update failed-ok info
                 DaliEvent.processPreviousLinkage(de);
 
-                //add non failed events
-                DE.AddRange(de);
+                //add non failed events; DE is shared with the polling loop and ClearLog
+                lock (DE) DE.AddRange(de);
 
                 bgw.message = "Импорт записей...";
                 bgw.progressMax = de.Count();
@@ -334,7 +334,7 @@ namespace ValdaRex
         {
             if(r == null) return;
             test1.Check(r);
-            DE?.Add(r);
+            lock (DE) DE?.Add(r);
             // Called from the adapter's receive path, so the label is updated through Invoke. This
             // is a synchronous call that blocks until the UI thread has run it.
             f1.label_logcount.Invoke(new Action(() => { f1.label_logcount.Text = DE.Count().ToString(); }));

@@ -327,7 +327,8 @@ namespace ValdaRex
 			treeView?.Invoke(new Action(() => treeView.BeginUpdate()));
 			treeView?.Invoke(new Action(() => treeView.Nodes.Clear()));
 
-			foreach (var itemmain in dat.OrderBy(ord => ord.Value.Name))
+			// dat is read under the lock its writers take.
+			lock (dat) foreach (var itemmain in dat.OrderBy(ord => ord.Value.Name))
 			{
 				var key1 = itemmain.Key;
 				TreeNode rootNode;
