@@ -51,7 +51,7 @@ namespace AM_VIZUALIZE {
             double pxw = ww / xdiv, pyh = hh / ydiv, sx = xmax / xdiv, sy = ymax / ydiv;
             // The white-point marker sits at a fixed point, 48% across and 37% up in the
             // rectangle.
-            double cx = xx + ww * 0.48, cy = hh - yy - hh * 0.37;
+            double cx = xx + ww * 0.48, cy = yy + hh - hh * 0.37;
             double r1 = (ww + hh) / 200;
             for (int row = 0; row <= xdiv; row++) {
                 for (int line = 0; line <= ydiv; line++) {
@@ -59,7 +59,8 @@ namespace AM_VIZUALIZE {
                     Color cl1 = Color.FromArgb(ct255(c.r), ct255(c.g), ct255(c.b));
                     // One cell is added in width and height so rounding of the fractional cell
                     // size leaves no gaps between cells.
-                    g.FillRectangle(new SolidBrush(cl1), xx + (int)(row * pxw), yy + (int)(hh - pyh - line * pyh), (int)pxw + 1, (int)pyh + 1);
+                    using (SolidBrush brush = new SolidBrush(cl1))
+                        g.FillRectangle(brush, xx + (int)(row * pxw), yy + (int)(hh - pyh - line * pyh), (int)pxw + 1, (int)pyh + 1);
                 }
             }
             g.FillEllipse(new SolidBrush(Color.White), (int)(cx - r1), (int)(cy - r1), (int)(r1 * 2), (int)(r1 * 2));

@@ -111,10 +111,9 @@ namespace AM_VIZUALIZE
 		ws = wa;
 
 		cell_h = ha/ CellsPerY;
-		// Integer division: wa / CellsPerX truncates before it is stored, so a 610 pixel width
-		// over 20 cells gives 30, not 30.5, and the grid may stop short of the right edge.
+		// A 610 pixel width over 20 cells gives 30.5, so the grid keeps to the data scale.
 		if(CellsPerX>0)
-			cell_w = wa / CellsPerX;
+			cell_w = (float)wa / CellsPerX;
 		else
 			cell_w = cell_h;
 
@@ -298,7 +297,7 @@ namespace AM_VIZUALIZE
 		ang_gps = (Math.Atan2(Y - P1.Height / 2, X - P1.Width / 2) * 180.0 / Math.PI + 360.0) % 360.0;
 		ang_gps += 90;
 		// The result stays in the range 0 up to below 360.
-		if (ang_gps > 359) ang_gps -= 360;
+		if (ang_gps >= 360) ang_gps -= 360;
 		return ang_gps;
 	}
 		
@@ -306,6 +305,7 @@ namespace AM_VIZUALIZE
 	{//Переотрисовка элементов диаграммы после её построения
 			Pen mainpen = new Pen(Color.Red, 5);
 			Pen ln_s = new Pen(Color.White, 1);
+			bool ok = true;
 
 			try
 			{
@@ -340,12 +340,16 @@ namespace AM_VIZUALIZE
 						gr.DrawLine(p, GetX(d_5[0]), GetY(d_5[1]) + 6, GetX(d_5[0]), GetY(d_5[1]) - 6);
 					}
 
+					// The previous redraw is released; bmp_init stays as the base for the next.
+					Image old = P.Image;
 					P.Image = tmp_bmp;
+					if (old != bmp_init) old?.Dispose();
 					gr.Dispose();
 
 			}
 			catch (Exception ex)
 			{	
+				ok = false;
 			}
 
 			if (P1 != null)
@@ -413,9 +417,10 @@ namespace AM_VIZUALIZE
 				}
 				catch (Exception ex)
 				{ 
+					ok = false;
 				}
 			}
-			return true;
+			return ok;
 	}
 
 
