@@ -142,6 +142,9 @@ namespace AM_VIZUALIZE
 		fnt_digits_size = Convert.ToInt32(cell_h/4);
 		if (fnt_digits_size < 8) fnt_digits_size = 8;
 
+		// A repeated init releases the fonts and the base bitmap of the last one.
+		fnt_digits?.Dispose(); fnt_text?.Dispose();
+		Bitmap old_init = bmp_init;
 		fnt_digits = new Font("Consolas", fnt_digits_size);
 		fnt_text = new Font("Consolas", Convert.ToInt32(fnt_digits_size * 1.1));
 
@@ -163,6 +166,7 @@ namespace AM_VIZUALIZE
 		Graphics gr = Graphics.FromImage(bmp_init);
 
 		Pen pen_gird=new Pen(Pr.colors.f_grid);
+		SolidBrush brush_text = new SolidBrush(Pr.colors.f_text);
 		//Вертикальные линии 
 
 
@@ -191,13 +195,13 @@ namespace AM_VIZUALIZE
 				int x = Convert.ToInt32(fx);
 				// Each label shows d_max[0] / CellsPerX times its cell number; with 800 and 20
 				// cells the labels step by 40.
-				gr.DrawString((d_max[0] / CellsPerX * num).ToString(), fnt_digits, new System.Drawing.SolidBrush(Pr.colors.f_text), new Point(r.X + x - fnt_digits_width / 2, y));
+				gr.DrawString((d_max[0] / CellsPerX * num).ToString(), fnt_digits, brush_text, new Point(x - fnt_digits_width / 2, y));
 				num++;
 				fx += cell_w;
 			}
 				
 
-			gr.DrawString("0", fnt_digits, new System.Drawing.SolidBrush(Pr.colors.f_text), new Point(r.X - fnt_digits_width / 8, y));
+			gr.DrawString("0", fnt_digits, brush_text, new Point(r.X - fnt_digits_width / 8, y));
 		}
 					
 
@@ -231,26 +235,29 @@ namespace AM_VIZUALIZE
 					int y = Convert.ToInt32(fy);
 					// Y labels step from data_min toward data_max in equal parts per cell; for 0
 					// to 100 over 20 cells they go 5, 10, 15.
-					gr.DrawString((Pr.data_min + (Pr.data_max - Pr.data_min)/ CellsPerY * num).ToString(), fnt_digits, new System.Drawing.SolidBrush(Pr.colors.f_text), new Point(x, r.Y + r.Height - y - fnt_digits_realsize_half));
+					gr.DrawString((Pr.data_min + (Pr.data_max - Pr.data_min)/ CellsPerY * num).ToString(), fnt_digits, brush_text, new Point(x, r.Y + r.Height - y - fnt_digits_realsize_half));
 					num++;
 					fy += cell_h;
 				}
 
 				//max
 				int yt = r.Y - Convert.ToInt32(fnt_digits_realsize / 1.6); if (yt < 0) yt = 0;
-				gr.DrawString(Pr.data_max.ToString(), fnt_digits, new System.Drawing.SolidBrush(Pr.colors.f_text), new Point(x, yt));
+				gr.DrawString(Pr.data_max.ToString(), fnt_digits, brush_text, new Point(x, yt));
 				//min
 				yt = r.Y + r.Height - Convert.ToInt32(fnt_digits_realsize / 1.6); if (yt < 0) yt = 0;
-				gr.DrawString(Pr.data_min.ToString(), fnt_digits, new System.Drawing.SolidBrush(Pr.colors.f_text), new Point(x, yt));
+				gr.DrawString(Pr.data_min.ToString(), fnt_digits, brush_text, new Point(x, yt));
 			}
 		}
 
 
 
 	
-		gr.DrawRectangle(new System.Drawing.Pen(Pr.colors.f_border), r);
+		using (Pen pen_border = new Pen(Pr.colors.f_border)) gr.DrawRectangle(pen_border, r);
+		gr.Dispose(); pen_gird.Dispose(); brush_text.Dispose();
 		// bmp_init is kept as the clean base that update clones on each redraw.
+		Image old = P.Image;
 		P.Image = bmp_init;
+		if (old_init != null) { if (old != old_init) old?.Dispose(); old_init.Dispose(); }
 
 	}
 
@@ -323,12 +330,13 @@ namespace AM_VIZUALIZE
 
 						gr.DrawLine(p, TL.X - 10, GetY(d_2[1]), BR.X + 10, GetY(d_2[1]));
 						gr.DrawLine(p, GetX(d_2[0]), TL.Y, GetX(d_2[0]), BR.Y);
+						p.Dispose();
 
 							
 						// The marker box is offset through GetY(d_2[1] + 20), in data units, so
 						// its vertical place depends on yq and not only on 20 pixels.
-						gr.DrawRectangle(new Pen(Color.FromArgb(128, 255,255,255), 2), GetX(d_2[0]) - 20, GetY(d_2[1] + 20), 40, 40);
-						gr.DrawRectangle(new Pen(Color.FromArgb(128, 0, 0, 0), 2), GetX(d_2[0]) - 22, GetY(d_2[1] + 22), 40, 40);
+						using (Pen pw = new Pen(Color.FromArgb(128, 255,255,255), 2)) gr.DrawRectangle(pw, GetX(d_2[0]) - 20, GetY(d_2[1] + 20), 40, 40);
+						using (Pen pb = new Pen(Color.FromArgb(128, 0, 0, 0), 2)) gr.DrawRectangle(pb, GetX(d_2[0]) - 22, GetY(d_2[1] + 22), 40, 40);
 
 					}
 
@@ -338,6 +346,7 @@ namespace AM_VIZUALIZE
 						gr.DrawEllipse(p, GetX(d_5[0]) - 3, GetY(d_5[1] + 3), 6, 6);
 						gr.DrawLine(p, GetX(d_5[0]) - 6, GetY(d_5[1]), GetX(d_5[0]) + 6, GetY(d_5[1]));
 						gr.DrawLine(p, GetX(d_5[0]), GetY(d_5[1]) + 6, GetX(d_5[0]), GetY(d_5[1]) - 6);
+						p.Dispose();
 					}
 
 					// The previous redraw is released; bmp_init stays as the base for the next.
@@ -409,10 +418,12 @@ namespace AM_VIZUALIZE
 						p_gps.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
 
 						e.DrawLine(p_gps, points_gps[0].X, points_gps[0].Y, points_gps[1].X, points_gps[1].Y);
+						p_gps.Dispose();
 					}
 
 					P1.Image = b;
 					e.Dispose();
+					p.Dispose();
 
 				}
 				catch (Exception ex)
@@ -420,6 +431,7 @@ namespace AM_VIZUALIZE
 					ok = false;
 				}
 			}
+			mainpen.Dispose(); ln_s.Dispose();
 			return ok;
 	}
 
