@@ -4,14 +4,12 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace AM
 {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     public class Log
     {
         #region public

@@ -1,14 +1,13 @@
-using System.Runtime.InteropServices;
 using System.Drawing;
 
 namespace AM_VIZUALIZE {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)] public static class CIEXYZ {
+    public static class CIEXYZ {
         /// <summary>
         /// Scales by 2 and clamps to 0..255, so channel values from 0 up to 127.5 cover the full
         /// byte range.
         /// </summary>
         static int ct255(double c) { int t = (int)(c * 2); if (t < 0) t = 0; if (t > 255) t = 255; return t; }
-        [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)] private class cdata { public double x, y, l, r, g, b; }
+        private class cdata { public double x, y, l, r, g, b; }
         static cdata GetRGBW(double x, double y, double l) {
             cdata c = new cdata() { x = x, y = y, l = l };
             // A zero coordinate is replaced by 1 so the divisions by y below never divide by zero.

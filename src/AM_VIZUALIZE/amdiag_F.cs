@@ -1,12 +1,10 @@
 using System;
 using System.Drawing;
-using System.Runtime.InteropServices;
 #pragma warning disable 0414
 
 
 namespace AM_VIZUALIZE
 {
-[StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
  public class amdiag_F
  {
 	public bool showtext = true;

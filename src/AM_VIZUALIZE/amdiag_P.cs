@@ -1,10 +1,9 @@
 using System;
 using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
 
 namespace AM_VIZUALIZE {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)] public class amdiag_P: ICloneable {
+    public class amdiag_P: ICloneable {
         public Color forecolor;
         public int History;
         public int diag_id;
@@ -59,7 +58,7 @@ namespace AM_VIZUALIZE {
         /// Colours starting with f_ are for the frame (text, border, grid, fill); colours starting
         /// with d_ are for the drawn data, average line and header.
         /// </summary>
-        [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)] public class ColorScheme {
+        public class ColorScheme {
             /// <summary>
             /// Alpha 200 makes the default text slightly see-through over the fill.
             /// </summary>

@@ -4,12 +4,10 @@ using System.Linq;
 using System.Text;
 using System.Drawing;
 using System.Collections;
-using System.Runtime.InteropServices;
 using DaliCtrlDevices;
 
 namespace DaliCtrlDevices
 {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     public class DaliEvent
     {
         public ulong id;
@@ -376,7 +374,6 @@ namespace DaliCtrlDevices
             return ret;
         }
 
-        [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
         private static class Strings 
         {
             public static string unknown = "Неизвестно";
@@ -492,7 +489,6 @@ namespace DaliCtrlDevices
     }
 
 
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     public class DaliTask
     {
         /// <summary>

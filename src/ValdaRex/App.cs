@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using DaliCtrlDevices;
 using Dali;
@@ -20,7 +19,6 @@ using ValdaRex.UI;
 
 namespace ValdaRex
 {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     internal static class App
     {
         public static bool GlobalDebug = false;

@@ -15,7 +15,7 @@ namespace ValdaRex
     /// Window for one device at a fixed address. Every action goes through devMosfet, which is
     /// built on the bus object passed in. Dispose below never disposes that bus object.
     /// </summary>
-    public unsafe class formMosfet : Form
+    public class formMosfet : Form
     {
         DaliCtrlDevices.DaliUSB daliusb;
         DaliMosfet devMosfet;

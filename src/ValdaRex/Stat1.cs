@@ -10,7 +10,7 @@ using System.Windows.Forms;
 namespace ValdaRex
 {
 	// окно статистики/анализа событий на шине
-	public unsafe class FormStat1 : Form
+	public class FormStat1 : Form
 	{
 		/// <summary>
 		/// stat1 is assigned before InitializeComponent, because the Load handler relies on it.

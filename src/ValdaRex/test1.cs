@@ -2,12 +2,10 @@ using DaliCtrlDevices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace ValdaRex
 {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     static class test1
     {
         static int ph = -1;
