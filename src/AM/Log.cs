@@ -241,8 +241,6 @@ namespace AM
             if (rows.Count() < 1) return;
             ListViewItem li = new ListViewItem();
             li.Tag = tag;
-            // Two digits of fractional seconds plus a fixed 0 keep three digits after the point.
-            string recnt = DateTime.Now.ToString("HH:mm:ss.ff") + "0";//третий знак всегда не знначимый, 0
             rcnt++;
 
             li.Text = rows[0];

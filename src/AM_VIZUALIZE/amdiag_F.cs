@@ -128,8 +128,8 @@ namespace AM_VIZUALIZE
 		
 		// Pixels per data unit; d_max[0] and d_max[1] set the x and y ranges that GetX, GetY,
 		// GetRX and GetRY map against.
-		xq = r.Width / (double)d_max[0];
-		yq = r.Height / (double)d_max[1];
+		xq = r.Width / d_max[0];
+		yq = r.Height / d_max[1];
 		
 		hw = spacing_right;
 		hh = spacing_right / 6;
@@ -223,9 +223,7 @@ namespace AM_VIZUALIZE
 			if (showtext)
 			{
 				//Подпись по оси Y
-				int x = -100;
-
-				x = r.X + r.Width + hh;
+				int x = r.X + r.Width + hh;
 
 				fy = cell_h;
 				while (fy < (r.Height))

@@ -1,6 +1,3 @@
-using System.Windows.Forms;
-
-
 namespace Dali
 {
     /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Drawing;
 using System.Collections;
-using DaliCtrlDevices;
 
 namespace DaliCtrlDevices
 {
@@ -125,15 +124,15 @@ namespace DaliCtrlDevices
             r_size += _ser_startbytes.Count();
             // BitConverter uses machine byte order, so saved files are only portable between
             // machines with the same endianness.
-            Array.Copy(BitConverter.GetBytes(id), 0, ret, r_size, 8);
+            Array.Copy(BitConverter.GetBytes(id), 0, ret, r_size, sizeId);
             r_size += sizeId;
             // devid is cut to one byte: -1 is written as 255, and values above 255 wrap.
             // FromSerialized reads it back as 0..255.
             ret[r_size++] = (byte)devid;
 
             var r2 = BitConverter.GetBytes(dt_cvt);
-            Array.Copy(r2, 0, ret, r_size, 8);
-            r_size += r2.Count();
+            Array.Copy(r2, 0, ret, r_size, sizeDt);
+            r_size += sizeDt;
 
             Array.Copy(rawdata, 0, ret, r_size, sizeRaw);
             r_size += sizeRaw;
@@ -213,7 +212,7 @@ namespace DaliCtrlDevices
 
         private static ulong responce_id = 0;
 
-        private static byte sizeRaw = (byte)(14);
+        private static byte sizeRaw = 14;
         private static byte sizeStart = 2;
         private static byte sizeId = 8;
         private static byte sizeDevId = 1;
@@ -227,22 +226,20 @@ namespace DaliCtrlDevices
         private byte[] rawdata;
         private static DaliEvent parseRaw(byte[] data)
         {
-            int i = 0;
             if (data.Count() != sizeRaw) { return null; }
             // Byte 0 selects the source: 0x11 is the bus, 0x12 is the PC. Anything else is not a
             // report.
-            if ((data[i] != 0x12) && (data[i] != 0x11)) { return null; }
+            if ((data[0] != 0x12) && (data[0] != 0x11)) { return null; }
             var ret = new DaliEvent();
             ret.rawdata = data;
-            ret.SendNum = (int)data[i + 8];
+            ret.SendNum = data[8];
             // The elapsed time is big-endian in bytes 6-7 and is read in tenths of a millisecond.
             // Bytes 0x01, 0x2C give 300, shown as "30.0мс".
-            ret.Time = data[i + 6] * 256 + data[i + 7];
+            ret.Time = data[6] * 256 + data[7];
             // The frame id is little-endian in bytes 12-13, the opposite of Time. Bytes 0x34, 0x12
             // give 0x1234 = 4660.
-            ret.frameID = data[i + 12] + data[i + 13] * 256;
-            var switcher = data[i];
-            switch (switcher)
+            ret.frameID = data[12] + data[13] * 256;
+            switch (data[0])
             {
                 case 0x11:
                     {
@@ -257,8 +254,7 @@ namespace DaliCtrlDevices
                 default: break;
             }
             // An unknown type byte still yields a valid event, with Type Unkown and no Frame.
-            switcher = data[i + 1];
-            switch (switcher)
+            switch (data[1])
             {
                 case 0x73:
                     {
@@ -300,8 +296,7 @@ namespace DaliCtrlDevices
             {
                 case RType.BusInfo:
                     {
-                        switcher = data[i + 5];
-                        switch (switcher)
+                        switch (data[5])
                         {
                             case 2:
                                 {
@@ -350,13 +345,13 @@ namespace DaliCtrlDevices
                                 {
                                     // A 16-bit frame sits in bytes 4-5. 24- and 25-bit frames also
                                     // use byte 3.
-                                    ret.Frame = new byte[2] { data[i + 4], data[i + 5] };
+                                    ret.Frame = new byte[2] { data[4], data[5] };
                                     break;
                                 }
                             case 24:
                             case 25:
                                 {
-                                    ret.Frame = new byte[3] { data[i + 3], data[i + 4], data[i + 5] };
+                                    ret.Frame = new byte[3] { data[3], data[4], data[5] };
                                     break;
                                 }
                             default: break;
@@ -365,7 +360,7 @@ namespace DaliCtrlDevices
                     }
                 case RType.Answer:
                     {
-                        ret.Frame = new byte[1] { data[i + 5] };
+                        ret.Frame = new byte[1] { data[5] };
                         break;
                     }
                 default: break;
@@ -495,7 +490,7 @@ namespace DaliCtrlDevices
         /// 18 is 0x12, the same first byte parseRaw treats as a PC-sourced report.
         /// </summary>
         private const byte ReportID = 18;
-        public byte ReqNumber = new byte();
+        public byte ReqNumber;
         /// <summary>
         /// These are adapter codes for the frame length, not bit counts.
         /// </summary>
@@ -515,8 +510,8 @@ namespace DaliCtrlDevices
         public bool ModeSendActlevBefore = false;
         public frameSize FrameSize = frameSize.framesize_16;
         public byte[] Frame;
-        public byte Data = new byte();
-        public byte Devtype = new byte();
+        public byte Data;
+        public byte Devtype;
 
         public DaliTask()
         { 
@@ -540,14 +535,14 @@ namespace DaliCtrlDevices
             // BitArray.CopyTo puts bit 0 in the least significant bit. So actlev = 0x04, devtype =
             // 0x08, dtr = 0x10, twice = 0x20, bus state = 0x40. Twice plus bus state gives 0x60.
             var workarr = new BitArray(8);
-            workarr.Set((int)0, false);
-            workarr.Set((int)1, false);
-            workarr.Set((int)2, ModeSendActlevBefore);
-            workarr.Set((int)3, ModeSendDevtypeBefore);
-            workarr.Set((int)4, ModeSendDtrBefore);
-            workarr.Set((int)5, ModeSendTwice);
-            workarr.Set((int)6, ModeReportBusState);
-            workarr.Set((int)7, false);
+            workarr.Set(0, false);
+            workarr.Set(1, false);
+            workarr.Set(2, ModeSendActlevBefore);
+            workarr.Set(3, ModeSendDevtypeBefore);
+            workarr.Set(4, ModeSendDtrBefore);
+            workarr.Set(5, ModeSendTwice);
+            workarr.Set(6, ModeReportBusState);
+            workarr.Set(7, false);
             var retarr = new byte[1];
             workarr.CopyTo(retarr, 0);
             return retarr[0];

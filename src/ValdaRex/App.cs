@@ -1,20 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Drawing.Drawing2D;
-using System.Drawing.Text;
 using System.Linq;
 using System.Windows.Forms;
 using DaliCtrlDevices;
 using Dali;
 using AM;
 using ValdaRex.FILE;
-using static ValdaRex.App;
 using System.Threading.Tasks;
 using System.Threading;
 using myApp;
-using static AM.Log;
-using System.Linq.Expressions;
 using ValdaRex.UI;
 
 namespace ValdaRex
@@ -224,11 +218,9 @@ namespace ValdaRex
 
         }
         static BgWork bgwrk = null;
-        static bool debug1 = false;
         public static BgWorkStartRsult importFile(string file)
         {
             BgWorkStartRsult rsult = new BgWorkStartRsult();
-            rsult.started = false;
             // Only one import can run at a time; while the previous job is Busy, a result with
             // started == false is returned and nothing is queued.
             if (bgwrk != null )
@@ -260,7 +252,6 @@ namespace ValdaRex
             try
             {
                 List<DaliEvent> de = new List<DaliEvent>();
-                var tstart = DateTime.Now;
                 // Records are loaded into a separate list, so a failed or cancelled load leaves DE
                 // untouched.
                 if (!MonFile.load(file, bgw, de))
@@ -273,10 +264,6 @@ namespace ValdaRex
                     bgw.Busy = false;
                     return false;
                 }
-                var tcurr = DateTime.Now;
-                var deltat = tcurr - tstart;
-
-                tstart = DateTime.Now;
                 bgw.message = "Обработка записей...";
 
                 //update failed-ok info
@@ -308,8 +295,6 @@ namespace ValdaRex
                     }
                 }
                 mainDaliLog.endUpdate();
-                tcurr = DateTime.Now;
-                deltat = tcurr - tstart;
 
                 // The label belongs to the UI thread, so the count is written through Invoke from
                 // this background task.

@@ -4,7 +4,6 @@ using DaliUsb;
 using DaliUsb.DaliDevices;
 using System;
 using System.Drawing;
-using System.Net.NetworkInformation;
 using System.Threading;
 using System.Windows.Forms;
 using Timer = System.Windows.Forms.Timer;

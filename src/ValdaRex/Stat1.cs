@@ -331,23 +331,20 @@ namespace ValdaRex
 			lock (dat) foreach (var itemmain in dat.OrderBy(ord => ord.Value.Name))
 			{
 				var key1 = itemmain.Key;
-				TreeNode rootNode;
-				rootNode = new TreeNode();
+				var rootNode = new TreeNode();
 				rootNode.Text = string.Format("[{0}] {1}", itemmain.Value.Count, key1);
 				rootNode.BackColor = DaliEvent.getColorByPW(itemmain.Value.max_pw);
 				rootNode.Tag = key1;
 
 				foreach (var item0 in itemmain.Value.Instances.OrderByDescending(ord => ord.Value.Count))
 				{
-					TreeNode rootNode0;
-					rootNode0 = new TreeNode();
+					var rootNode0 = new TreeNode();
 					rootNode0.Text = string.Format("[{0}] {1}", item0.Value.Count, item0.Key);
 					rootNode0.BackColor = DaliEvent.getColorByPW(item0.Value.max_pw);
 
 					foreach (var item1 in item0.Value.Instances.OrderByDescending(ord => ord.Value.Count))
 					{
-						TreeNode rootNode1;
-						rootNode1 = new TreeNode();
+						var rootNode1 = new TreeNode();
 						rootNode1.Text = string.Format("[{0}] {1}", item1.Value.Count, item1.Key);
 						rootNode1.BackColor = rootNode0.BackColor;
 						// The group colour comes from its first event's p_w. An empty group keeps
@@ -355,8 +352,7 @@ namespace ValdaRex
 						if (item1.Value.Count > 0) rootNode1.BackColor = DaliEvent.getColorByPW(item1.Value[0].p_w);
 						foreach (var item2 in item1.Value)
 						{
-							TreeNode rootNode2;
-							rootNode2 = new TreeNode();
+							var rootNode2 = new TreeNode();
 							rootNode2.BackColor = item2.p_wc;
 							rootNode2.Text = item2.p_TimeStamp;
 							rootNode2.Tag = item2;
@@ -387,8 +383,7 @@ namespace ValdaRex
 			{
 				for (int i = 0; i < eventList.Count; i++)
 				{
-					var item = eventList[i];
-					Add(item);
+					Add(eventList[i]);
 				}
 			}
 			catch (Exception ex)
@@ -398,19 +393,6 @@ namespace ValdaRex
 		}
 		public void Add(DaliEvent r)
 		{
-			string SAddrInt = "";
-			string Saddr = "";
-			string timeString = "";
-			if (r.Source != DaliEvent.RSrc.PC) 
-				SAddrInt = string.Format("[{0}]:{1}:{2}", r.devid, r.Source, r.frameID);
-			else
-				SAddrInt = string.Format("[{0}]:{1}", r.devid, "HOST");
-
-			if (r.Time != 65535) 
-				timeString = string.Format("{0}мс", r.Time/10);
-
-			string num = r.SendNum.ToString("000");
-
 			switch (r.Type)
 			{
 				case DaliEvent.RType.BusInfo: // инфо окончания фрейма
@@ -451,11 +433,10 @@ namespace ValdaRex
 				case DaliEvent.RType.Sended:
 					// Sent frames are grouped by origin (bus master or this host) and command
 					// type.
-					string f1 = (r.Source== DaliEvent.RSrc.BUS ? " Master" :" Host");
+					string origin = (r.Source== DaliEvent.RSrc.BUS ? " Master" :" Host");
 					string status = (r.Source == DaliEvent.RSrc.BUS ? r.p_Q : "отправлено");
-					string framehex = BitConverter.ToString(r.Frame).Replace("-", "");
 					_add(
-						f1 + " " + r.p_CmdType,
+						origin + " " + r.p_CmdType,
 						r.p_Addr + " " + r.p_CmdShort + " (0x" + r.p_FrameHEX + ")",
 						status + string.Format(" (USB{0})", r.devid), r);						
 					break;

@@ -43,10 +43,8 @@ namespace ValdaRex
             // With fewer than two adapters the test is forced off.
             if (DU.Count() < 2)
             {
-                {
-                    ph = -1;
-                    return;
-                }
+                ph = -1;
+                return;
             }
             // Calling Run again while a test is active stops it instead of restarting.
             if (ph == -1)
@@ -112,7 +110,6 @@ namespace ValdaRex
             }
             if (st == 0)
             {
-                bool rd = true;
                 if (mode == 0)
                 {//charset 
                     // Both nibbles get the same value, e.g. ph1 = 5 gives 0x55; sixteen steps walk
@@ -139,7 +136,7 @@ namespace ValdaRex
                     sendedFrame[2] = 0;
                 }
 
-                byte flags = (rd) ? (byte)0x20 : (byte)0x00;
+                byte flags = 0x20;
                 DU[0].SendReport(new byte[10] { 0x00, 0x12, sendedFrame[0], flags, 6, 0,
                 sendedFrame[0], sendedFrame[1], sendedFrame[2], 0x00});
                 st = 1;

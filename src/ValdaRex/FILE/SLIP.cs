@@ -107,7 +107,7 @@ namespace ValdaRex.FILE
             }
             // After a timeout the Time of the empty packet is the current time, so GetLastSpent
             // returns about the whole wait.
-            lastRecievedPacket = new Packet(); ;
+            lastRecievedPacket = new Packet();
             UART_FLUSH();
             return CmdResult.Timeout;
         }
@@ -245,7 +245,6 @@ namespace ValdaRex.FILE
                     // Tag length is two bytes, high byte first: 0x01,0x02 gives 258 data bytes. A
                     // length that runs past the received bytes makes GetRange throw.
                     tlvlen = (256 * bytes[index++]) + bytes[index++];
-                    t.DATA = new byte[tlvlen];
                     t.DATA = bytes.GetRange(index, tlvlen).ToArray();
                     index += tlvlen;
                     TAGS.Add(t);
@@ -372,8 +371,7 @@ namespace ValdaRex.FILE
             }
             public List<byte> Encoded()
             {
-                List<byte> b = new List<byte>();
-                b = NotEncoded();
+                List<byte> b = NotEncoded();
                 if (b.Count == 0) return b;
                 //Escape all bytes that have value of 0xC0 or 0xDB
                 b = EscapesAdd(b);
