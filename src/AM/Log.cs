@@ -42,7 +42,7 @@ namespace AM
         bool AutoUpdate = true;
 
         public CancellationToken token;
-        private Task task2;
+        private Task flushTask;
 
         #endregion
         public Log(AM_WFCTRL.ListViewNF log = null, Button BtnExport = null, Dictionary<string, int> columns = null)
@@ -87,17 +87,17 @@ namespace AM
 
                 // The loop runs until the token is cancelled and is started only when a list is
                 // given, so a log without a list only collects items.
-                task2 = new Task(() => proc2(),
+                flushTask = new Task(() => flushLoop(),
                         token,
                         TaskCreationOptions.LongRunning);
 
-                task2.Start();
+                flushTask.Start();
             }
 
 
 
         }
-        public void proc2()
+        public void flushLoop()
         {
             while (!token.IsCancellationRequested)
             {
@@ -276,7 +276,7 @@ namespace AM
             Message = Message.Replace("\r", "");
             Message = Message.Replace("\n", "");
 
-            string recnt = DateTime.Now.ToString("HH:mm:ss.ff") + "0";//третий знак всегда не знначимый, 0
+            string timestamp = DateTime.Now.ToString("HH:mm:ss.ff") + "0";//третий знак всегда не знначимый, 0
 
             ListViewItem li = new ListViewItem();
             if (LogToFile)
@@ -292,7 +292,7 @@ namespace AM
                     // One file per day; errors go to a separate file whose name ends with _ERROR
                     // and the source.
                     string out_f = path + @"\_logs\" + DateTime.Now.ToString("yyMMdd") + err_log + ".txt";
-                    string out_s = recnt + ";" + Source + ";" + Message + "\r\n";
+                    string out_s = timestamp + ";" + Source + ";" + Message + "\r\n";
 
                     File.AppendAllText(out_f, out_s);
                 }
@@ -303,7 +303,7 @@ namespace AM
             // With nonewline set, the message goes only to the file and never to the list.
             if (!nonewline)
             { //если не установлен ключ записи без перевода строки, строка новая, иначе просто записали лог в файл но на форму не выводим
-                li.Text = recnt;
+                li.Text = timestamp;
                 li.SubItems.Add(Source);            //source                
                 li.SubItems.Add(Message);
                 li.ForeColor = c;

@@ -163,7 +163,7 @@ namespace AM_VIZUALIZE
 
 		Graphics gr = Graphics.FromImage(bmp_init);
 
-		Pen pen_gird=new Pen(Pr.colors.f_grid);
+		Pen pen_grid=new Pen(Pr.colors.f_grid);
 		SolidBrush brush_text = new SolidBrush(Pr.colors.f_text);
 		//Вертикальные линии 
 
@@ -175,7 +175,7 @@ namespace AM_VIZUALIZE
 			int x = Convert.ToInt32(fx);
 
 			//Линия сетки
-			gr.DrawLine(pen_gird, x, r.Y, x, r.Height + r.Y);
+			gr.DrawLine(pen_grid, x, r.Y, x, r.Height + r.Y);
 			fx += cell_w;
 		}
 				
@@ -215,7 +215,7 @@ namespace AM_VIZUALIZE
 			while (fy < (r.Height))
 			{
 				int y = Convert.ToInt32(fy);
-				gr.DrawLine(pen_gird, r.X, r.Y + r.Height - y, r.Width + r.X, r.Y + r.Height - y);
+				gr.DrawLine(pen_grid, r.X, r.Y + r.Height - y, r.Width + r.X, r.Y + r.Height - y);
 				fy += cell_h;
 			}
 
@@ -249,7 +249,7 @@ namespace AM_VIZUALIZE
 
 	
 		using (Pen pen_border = new Pen(Pr.colors.f_border)) gr.DrawRectangle(pen_border, r);
-		gr.Dispose(); pen_gird.Dispose(); brush_text.Dispose();
+		gr.Dispose(); pen_grid.Dispose(); brush_text.Dispose();
 		// bmp_init is kept as the clean base that update clones on each redraw.
 		Image old = P.Image;
 		P.Image = bmp_init;

@@ -130,8 +130,8 @@ namespace DaliCtrlDevices
             // FromSerialized reads it back as 0..255.
             ret[r_size++] = (byte)devid;
 
-            var r2 = BitConverter.GetBytes(dt_cvt);
-            Array.Copy(r2, 0, ret, r_size, sizeDt);
+            var rdt_timestamp = BitConverter.GetBytes(dt_cvt);
+            Array.Copy(rdt_timestamp, 0, ret, r_size, sizeDt);
             r_size += sizeDt;
 
             Array.Copy(rawdata, 0, ret, r_size, sizeRaw);
@@ -151,7 +151,7 @@ namespace DaliCtrlDevices
             var rdt_id = new Byte[sizeId];
             Array.Copy(src, r_size, rdt_id, 0, sizeId);
             r_size += sizeId;
-            var r3 = src[r_size++];
+            var rdt_devid = src[r_size++];
 
             var rdt_timestamp = new Byte[sizeDt];
             Array.Copy(src, r_size, rdt_timestamp, 0, sizeDt);
@@ -164,7 +164,7 @@ namespace DaliCtrlDevices
             if (ret != null)
             {
                 ret.id = BitConverter.ToUInt64(rdt_id, 0);
-                ret.devid = r3;
+                ret.devid = rdt_devid;
                 ret.timeStamp = DateTime.FromBinary(BitConverter.ToInt64(rdt_timestamp, 0));
                 ret.previous = prev;
                 if (lastfdi != null)

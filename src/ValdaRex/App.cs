@@ -114,8 +114,8 @@ namespace ValdaRex
             test1.Init(DU);
             // The polling loop runs on a long-running task for the whole life of the application,
             // with the shared token.
-            task2 = new Task(() => { proc2(); }, token, TaskCreationOptions.LongRunning);
-            task2.Start();
+            pollTask = new Task(() => { pollLoop(); }, token, TaskCreationOptions.LongRunning);
+            pollTask.Start();
         }
         public static void DeInit()
         {
@@ -153,7 +153,7 @@ namespace ValdaRex
         /// обработка принятых данных
         /// </summary>
 
-        public static void proc2()
+        public static void pollLoop()
         {
             while (!token.IsCancellationRequested)
             {
@@ -344,7 +344,7 @@ namespace ValdaRex
             if (duSelectedPath != "") { selectdevicebyPath(duSelectedPath); }
             f1.updateDeviceList(DU);
         }
-        static Task task2;
+        static Task pollTask;
 
         internal static void fileSaveDone()
         {

@@ -231,8 +231,8 @@ namespace ValdaRex
 	}
 
 	/// <summary>
-	/// Groups events in three levels: dat key, then n0.Instances key, then n1.Instances key. Each
-	/// n1 key holds the list of matching events.
+	/// Groups events in three levels: dat key, then Group.Instances key, then SubGroup.Instances
+	/// key. Each SubGroup key holds the list of matching events.
 	/// </summary>
 	public class Stat1
 	{			
@@ -261,38 +261,39 @@ namespace ValdaRex
 		/// Count counts every event below this entry. max_pw is the highest p_w seen, or -1 while
 		/// empty.
 		/// </summary>
-		public class n0
+		public class Group
 		{
 			public int Count = 0;
 			public string Name = "";
 			public int max_pw = -1;
-			public Dictionary<string, n1> Instances = new Dictionary<string, n1>();
-			public n0(string name) { Name = name; }
+			public Dictionary<string, SubGroup> Instances = new Dictionary<string, SubGroup>();
+			public Group(string name) { Name = name; }
 			public bool ContainsKey(string key)
 			{
 				return Instances.ContainsKey(key);
 			}
 			/// <summary>
-			/// A new n1 takes key1 as its Name. Later adds under the same key keep that first Name.
+			/// A new SubGroup takes key1 as its Name. Later adds under the same key keep that first
+			/// Name.
 			/// </summary>
 			public void Add(string key, string key1, DaliEvent r)
 			{
 				if (!Instances.ContainsKey(key))
 				{
-					Instances.Add(key, new n1(key1));
+					Instances.Add(key, new SubGroup(key1));
 				}
 				Instances[key].Add(key1, r);
 				if (r.p_w > max_pw) max_pw = r.p_w;
 				Count++;
 			}
 		}
-		public class n1
+		public class SubGroup
 		{
 			public int Count = 0;
 			public string Name = "";
 			public int max_pw = -1;
 			public Dictionary<string, List<DaliEvent>> Instances = new Dictionary<string, List<DaliEvent>>();
-			public n1(string name) { Name = name; }
+			public SubGroup(string name) { Name = name; }
 			public void Add(string inst, DaliEvent r)
 			{
 				if (!Instances.ContainsKey(inst))
@@ -304,14 +305,14 @@ namespace ValdaRex
 				Count++;
 			}
 		}
-		public Dictionary<string, n0> dat = new Dictionary<string, n0>();
+		public Dictionary<string, Group> dat = new Dictionary<string, Group>();
 		void _add(string key1, string key2, string key3, DaliEvent r)
 		{
 			lock (dat)
 			{
 				if (!dat.ContainsKey(key1))
 				{
-					dat.Add(key1, new n0(key1));
+					dat.Add(key1, new Group(key1));
 				}
 				dat[key1].Add(key2, key3, r);
 			}

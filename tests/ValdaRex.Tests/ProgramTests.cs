@@ -114,7 +114,7 @@ namespace ValdaRex.Tests
         public void Log_StopsOnCancel_ShowsRowsQueuedBeforeItsWindow_AndClearsWithoutAList()
         {
             var stopped = new AM.Log { token = new CancellationToken(true) };
-            Assert.True(Task.Run(stopped.proc2).Wait(5000));
+            Assert.True(Task.Run(stopped.flushLoop).Wait(5000));
 
             var list = OnUi(() => new AM_WFCTRL.ListViewNF());
             var log = OnUi(() => new AM.Log(list));
