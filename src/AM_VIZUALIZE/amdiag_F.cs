@@ -296,8 +296,7 @@ namespace AM_VIZUALIZE
 	/// </summary>
 	public double GetRA(double X, double Y)
 	{			
-		double ang_gps;
-		ang_gps = (Math.Atan2(Y - P1.Height / 2, X - P1.Width / 2) * 180.0 / Math.PI + 360.0) % 360.0;
+		double ang_gps = (Math.Atan2(Y - P1.Height / 2, X - P1.Width / 2) * 180.0 / Math.PI + 360.0) % 360.0;
 		ang_gps += 90;
 		// The result stays in the range 0 up to below 360.
 		if (ang_gps >= 360) ang_gps -= 360;
@@ -319,9 +318,7 @@ namespace AM_VIZUALIZE
 
 					if (d2_s)
 					{//POINT
-						Pen p;
-
-						p = new Pen(Color.FromArgb(128,128,128), 1);					
+						Pen p = new Pen(Color.FromArgb(128,128,128), 1);					
 						p.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
 
 						gr.DrawLine(p, TL.X - 10, GetY(d_2[1]), BR.X + 10, GetY(d_2[1]));
