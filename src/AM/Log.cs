@@ -324,8 +324,8 @@ namespace AM
             if (vis_log.Items.Count == 0) return;
             try
             {
-                int testVisible = vis_log.Items.Count - 1;
-                vis_log.Invoke(new Action<int>(s => vis_log.EnsureVisible(s)), testVisible);
+                int lastIndex = vis_log.Items.Count - 1;
+                vis_log.Invoke(new Action<int>(s => vis_log.EnsureVisible(s)), lastIndex);
             }
             catch { }
         }
